@@ -34,10 +34,10 @@ namespace SelreRex
 			public System.Data.DataTable GetDataTable(string sql)
 			{
 				System.Data.DataTable dt = new System.Data.DataTable();
+				// A new connection per call, so this overload does not touch the shared cnn.
+				System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(dbConnection);
 				try
 				{
-					// A new connection per call, so this overload does not touch the shared cnn.
-					System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(dbConnection);
 					connection.Open();
 					System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(connection);
 					command.CommandText = sql;
@@ -52,14 +52,18 @@ namespace SelreRex
 					// are not kept.
 					throw new System.Exception(e.Message);
 				}
+				finally
+				{
+					connection.Close();
+				}
 				return dt;
 			}
 			public System.Data.DataTable GetDataTable(string sql, System.Collections.Generic.IList<System.Data.SQLite.SQLiteParameter> cmdparams)
 			{
 				System.Data.DataTable dt = new System.Data.DataTable();
+				System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(dbConnection);
 				try
 				{
-					System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(dbConnection);
 					connection.Open();
 					System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(connection);
 					command.CommandText = sql;
@@ -73,6 +77,10 @@ namespace SelreRex
 				catch (System.Exception e)
 				{
 					throw new System.Exception(e.Message);
+				}
+				finally
+				{
+					connection.Close();
 				}
 				return dt;
 			}
@@ -99,6 +107,10 @@ namespace SelreRex
 				{
 					throw new System.Exception(e.Message);
 				}
+				finally
+				{
+					cnn.Close();
+				}
 				return dt;
 			}
 			public System.Data.DataTable GetDataTableFromExistConnection(string sql)
@@ -117,6 +129,10 @@ namespace SelreRex
 				catch (System.Exception e)
 				{
 					throw new System.Exception(e.Message);
+				}
+				finally
+				{
+					cnn.Close();
 				}
 				return dt;
 			}
@@ -189,10 +205,17 @@ namespace SelreRex
 			public string ExecuteScalar(string sql)
 			{
 				cnn.Open();
-				System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(cnn);
-				command.CommandText = sql;
-				object value = command.ExecuteScalar();
-				cnn.Close();
+				object value;
+				try
+				{
+					System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(cnn);
+					command.CommandText = sql;
+					value = command.ExecuteScalar();
+				}
+				finally
+				{
+					cnn.Close();
+				}
 				if (value != null)
 				{
 					return value.ToString();

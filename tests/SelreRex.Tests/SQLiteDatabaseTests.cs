@@ -78,6 +78,17 @@ namespace SelreRex
 			}
 
 			[Xunit.Fact]
+			public void SharedConnectionWorksAgainAfterAFailedQuery()
+			{
+				Xunit.Assert.Throws<System.Exception>(() => db.GetDataTableTWO("select * from missing where id = @id", Param("@id", 1)));
+				Xunit.Assert.Equal("a", Names(db.GetDataTableFromExistConnection("select name from t where id = 1")));
+				Xunit.Assert.Throws<System.Exception>(() => db.GetDataTableFromExistConnection("select * from missing"));
+				Xunit.Assert.Equal("3", db.ExecuteScalar("select count(*) from t"));
+				Xunit.Assert.ThrowsAny<System.Exception>(() => db.ExecuteScalar("select * from missing"));
+				Xunit.Assert.Equal("3", db.ExecuteScalar("select count(*) from t"));
+			}
+
+			[Xunit.Fact]
 			public void ExecuteScalarGivesStringOrEmpty()
 			{
 				Xunit.Assert.Equal("b", db.ExecuteScalar("select name from t where id = 2"));
