@@ -160,7 +160,7 @@ namespace SelreRex
 					catch (System.Exception e)
 					{
 						// Errors are logged and swallowed; the caller only sees false.
-						SelreRex.Log.LogHelper.Error(e.Message.ToString());
+						SelreRex.Log.LogHelper.Error(e.Message);
 						transaction.Rollback();
 					}
 					finally
@@ -238,7 +238,7 @@ namespace SelreRex
 						// Values are bound as @p0, @p1, ...; keys, tableName and where are pasted
 						// into the SQL text unbound.
 						string paramName = "@p" + index;
-						vals += string.Format(" {0} = {1},", val.Key.ToString(), paramName);
+						vals += string.Format(" {0} = {1},", val.Key, paramName);
 						parameters.Add(new System.Data.SQLite.SQLiteParameter(paramName, val.Value));
 						index++;
 					}
