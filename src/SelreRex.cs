@@ -276,8 +276,7 @@ namespace SelreRex
 		{
 			public static object GetCache(string cacheKey)
 			{
-				object value = System.Web.HttpRuntime.Cache.Get(cacheKey);
-				return value;
+				return System.Web.HttpRuntime.Cache.Get(cacheKey);
 			}
 			public static void SetCache(string cacheKey, object objObject, int timeout)
 			{
@@ -286,10 +285,9 @@ namespace SelreRex
 					// Null objects are ignored, so a later GetCache for that key returns whatever
 					// was there before or null.
 					if (objObject == null) return;
-					System.Web.Caching.Cache objCache = System.Web.HttpRuntime.Cache;
 					// Absolute expiry timeout seconds from now with no sliding window; High
 					// priority makes the item less likely to be evicted under memory pressure.
-					objCache.Insert(cacheKey, objObject, null, System.DateTime.Now.AddSeconds(timeout), System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, null);
+					System.Web.HttpRuntime.Cache.Insert(cacheKey, objObject, null, System.DateTime.Now.AddSeconds(timeout), System.TimeSpan.Zero, System.Web.Caching.CacheItemPriority.High, null);
 				}
 				catch (System.Exception)
 				{
@@ -301,8 +299,7 @@ namespace SelreRex
 			/// </summary>
 			public static void RemoveAllCache(string cacheKey)
 			{
-				System.Web.Caching.Cache cache = System.Web.HttpRuntime.Cache;
-				cache.Remove(cacheKey);
+				System.Web.HttpRuntime.Cache.Remove(cacheKey);
 			}
 			public static void RemoveAllCache()
 			{
