@@ -24,9 +24,8 @@ namespace SelreRex
 				{
 					str += string.Format("{0}={1}; ", row.Key, row.Value);
 				}
-				// Each pair adds "key=value; ", so after Trim the string ends in ";" and dropping
-				// one char removes it. The length is taken before Trim, so this relies on exactly
-				// one trailing space; an empty dictionary makes Substring throw.
+				// Each pair adds "key=value; ". The length is taken before Trim, so Substring keeps
+				// the whole trimmed string, trailing ";" included; an empty dictionary makes it throw.
 				str = str.Trim().Substring(0, str.Length - 1);
 				dbConnection = str;
 				cnn = new System.Data.SQLite.SQLiteConnection(dbConnection);
